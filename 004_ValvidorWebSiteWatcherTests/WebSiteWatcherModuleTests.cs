@@ -17,14 +17,28 @@ namespace Valvidor.WebSiteWatcher.Tests
 			HttpRuntime.ProcessRequest(request);
 			return request.Location;
 		}
+
+		public int GetStatus(string page)
+		{
+			LocationRecordingRequest request = new LocationRecordingRequest(page);
+			HttpRuntime.ProcessRequest(request);
+			return request.Status;
+		}
 	}
 
 	public class LocationRecordingRequest : SimpleWorkerRequest
 	{
 		public string Location;
+		public int Status;
 
 		public LocationRecordingRequest(string page) : base(page, null, TextWriter.Null)
 		{
+		}
+
+		public override void SendStatus(int statusCode, string statusDescription)
+		{
+			Status = statusCode;
+			base.SendStatus(statusCode, statusDescription);
 		}
 
 		public override void SendKnownResponseHeader(int index, string value)
@@ -55,6 +69,8 @@ namespace Valvidor.WebSiteWatcher.Tests
 		{
 			SiteHost site = StartSite("isBlocked=\"false\"", "isBlocked=\"true\"");
 			Assert.Equal("/down.html", site.GetLocation("index.html"));
+			// The request ends at the redirect: the missing page's handler would answer 404.
+			Assert.Equal(302, site.GetStatus("index.html"));
 			Assert.Null(site.GetLocation("down.html"));
 		}
 
@@ -65,6 +81,8 @@ namespace Valvidor.WebSiteWatcher.Tests
 			Assert.Equal("/folderdown.html", site.GetLocation("reports/index.html"));
 			Assert.Equal("/pagedown.html", site.GetLocation("closed.html"));
 			Assert.Equal("/pagedown.html", site.GetLocation("reports/closed.html"));
+			Assert.Equal(302, site.GetStatus("reports/index.html"));
+			Assert.Equal(302, site.GetStatus("closed.html"));
 			Assert.Null(site.GetLocation("index.html"));
 		}
 

@@ -57,6 +57,7 @@ namespace Valvidor.WebSiteWatcher.Business
                         if (!requestedPath.Contains(downUrl.ToLower()))
                         {
                             context.Response.Redirect(settings.WebsiteDownUrl, false);
+                            context.ApplicationInstance.CompleteRequest();
                         }
                     }
                     else
@@ -64,10 +65,11 @@ namespace Valvidor.WebSiteWatcher.Business
                         isBlockedFolder = CheckBlockedItems(requestedFile, settings.BlockedFolders);
                         if (isBlockedFolder)
                         {
-                            // Redirect with false does not end the request, so processing
-                            // continues and a request matching both lists ends up redirected to
+                            // CompleteRequest skips the page's handler but not the rest of this
+                            // method, so a request matching both lists ends up redirected to
                             // PageDownUrl, the last redirect set.
                             context.Response.Redirect(settings.FolderDownUrl, false);
+                            context.ApplicationInstance.CompleteRequest();
                         }
 
                         isBlockedPage = CheckBlockedItems(requestedFile, settings.BlockedPages);
@@ -75,6 +77,7 @@ namespace Valvidor.WebSiteWatcher.Business
                         if (isBlockedPage)
                         {
                             context.Response.Redirect(settings.PageDownUrl, false);
+                            context.ApplicationInstance.CompleteRequest();
                         }
                     }
                 }
