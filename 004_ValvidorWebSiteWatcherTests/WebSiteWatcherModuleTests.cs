@@ -13,16 +13,19 @@ namespace Valvidor.WebSiteWatcher.Tests
 	{
 		public string GetLocation(string page)
 		{
-			LocationRecordingRequest request = new LocationRecordingRequest(page);
-			HttpRuntime.ProcessRequest(request);
-			return request.Location;
+			return Process(page).Location;
 		}
 
 		public int GetStatus(string page)
 		{
+			return Process(page).Status;
+		}
+
+		private static LocationRecordingRequest Process(string page)
+		{
 			LocationRecordingRequest request = new LocationRecordingRequest(page);
 			HttpRuntime.ProcessRequest(request);
-			return request.Status;
+			return request;
 		}
 	}
 
