@@ -21,20 +21,20 @@ namespace Valvidor.WebSiteWatcher.Tests
 			return Process(page).Status;
 		}
 
-		private static LocationRecordingRequest Process(string page)
+		private static ResponseRecordingRequest Process(string page)
 		{
-			LocationRecordingRequest request = new LocationRecordingRequest(page);
+			ResponseRecordingRequest request = new ResponseRecordingRequest(page);
 			HttpRuntime.ProcessRequest(request);
 			return request;
 		}
 	}
 
-	public class LocationRecordingRequest : SimpleWorkerRequest
+	public class ResponseRecordingRequest : SimpleWorkerRequest
 	{
 		public string Location;
 		public int Status;
 
-		public LocationRecordingRequest(string page) : base(page, null, TextWriter.Null)
+		public ResponseRecordingRequest(string page) : base(page, null, TextWriter.Null)
 		{
 		}
 
